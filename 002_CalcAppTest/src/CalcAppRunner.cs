@@ -1,7 +1,5 @@
 using System;
 using STAR.RunnerFramework;
-using TestAssist;
-using TestAssist.Operation;
 
 namespace CalcAppTest
 {
