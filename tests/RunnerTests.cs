@@ -3,6 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
+using Codeer.Friendly.Dynamic;
+using Codeer.Friendly.Windows;
 using STAR.RunnerFramework;
 using Xunit;
 
@@ -163,6 +166,24 @@ namespace Tests
             finally
             {
                 target.Kill();
+            }
+
+            using (Process shared = Process.Start(CalcAppPath))
+            {
+                try
+                {
+                    // 税率 then shares 単価's tab index; rows of one tab index keep the control order.
+                    new WindowsAppFriend(shared).Type<Application>().OpenForms[0].Controls[2].TabIndex = 1;
+                    TestHelper attached = new TestHelper();
+                    attached.SetUp(shared);
+                    Assert.Equal(
+                        new[] { "0|金額||Label", "1|単価|0|NumericUpDown", "1|税率|標準税率|GroupBox", "2|数量|0|NumericUpDown", "4|計算||Button" },
+                        attached.GetControlTable().Rows.Cast<DataRow>().Select(row => string.Join("|", row.ItemArray)));
+                }
+                finally
+                {
+                    shared.Kill();
+                }
             }
         }
     }

@@ -14,7 +14,6 @@ namespace CalcAppAutoTest
 
             //パラメータを格納する変数
             string appPath = null;
-            // If no "/T=" argument is given, this stays null and Directory.GetFiles throws.
             string testsPath = null;
             string logPath = null;
             bool waitFlag = false;
@@ -23,11 +22,10 @@ namespace CalcAppAutoTest
             foreach (string wParam in args)
             {
                 string wKey;
-                // Arguments shorter than 3 characters use a 2-character key, so "/W" can match; a
-                // 0- or 1-character argument makes Substring(0, 2) throw.
+                // Arguments shorter than 3 characters are the key as a whole, so "/W" can match.
                 if (wParam.Length < 3)
                 {
-                    wKey = wParam.Substring(0, 2).ToUpper();
+                    wKey = wParam.ToUpper();
                 }
                 else
                 {
@@ -60,27 +58,36 @@ namespace CalcAppAutoTest
             nRunner.TargetPath = appPath;
             nRunner.LogFilePath = logPath;
 
+            //テストセットのフォルダの指定が無ければ終了する
+            if (testsPath == null) return;
+
             //テストセットファイルの一覧を取得する
             string[] nInputFiles = Directory.GetFiles(testsPath);
 
             //テストを準備をする
             nRunner.SetUp();
 
-            // Every file in the folder is run, not only .txt files; only the .txt ones get a
-            // test-set header in the log.
-            foreach (string wFile in nInputFiles)
+            try
             {
-                FileInfo nFileInfo = new FileInfo(wFile);
-                //テストセットのファイル名をログに出力する
-                if (nFileInfo.Extension.ToUpper() == ".TXT") nRunner.WriteLog(String.Format("※※※テストセット[{0}]※※※", nFileInfo.Name));
-                //ファイルを１行づつ読み込む
-                string[] nInputLines = System.IO.File.ReadAllLines(wFile);
+                // Every file in the folder is run, not only .txt files; only the .txt ones get a
+                // test-set header in the log.
+                foreach (string wFile in nInputFiles)
+                {
+                    FileInfo nFileInfo = new FileInfo(wFile);
+                    //テストセットのファイル名をログに出力する
+                    if (nFileInfo.Extension.ToUpper() == ".TXT") nRunner.WriteLog(String.Format("※※※テストセット[{0}]※※※", nFileInfo.Name));
+                    //ファイルを１行づつ読み込む
+                    string[] nInputLines = System.IO.File.ReadAllLines(wFile);
 
-                //テストセットを実施する
-                nRunner.RunTest(nInputLines);
+                    //テストセットを実施する
+                    nRunner.RunTest(nInputLines);
+                }
             }
-            //テストを終了する
-            nRunner.TearDown();
+            finally
+            {
+                //テストを終了する
+                nRunner.TearDown();
+            }
         }
     }
 }

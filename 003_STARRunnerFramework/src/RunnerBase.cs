@@ -266,7 +266,7 @@ namespace STAR.RunnerFramework
         }
         /// <summary>
         /// Returns the position of the first control whose Name equals controlName. If nothing
-        /// matches, it returns _controlInfoList.Count, one past the last valid index.
+        /// matches, it throws ArgumentException naming the control.
         /// </summary>
         private int GetControlIndex(string controlName)
         {
@@ -278,6 +278,7 @@ namespace STAR.RunnerFramework
                     break;
                 }
             }
+            if (index == _controlInfoList.Count) throw new ArgumentException(String.Format("コントロール[{0}]がありません", controlName), "controlName");
             return index;
         }
         /// <summary>

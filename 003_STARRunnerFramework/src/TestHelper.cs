@@ -44,9 +44,9 @@ namespace STAR.RunnerFramework
             column.ColumnName = "controlCategory";
             table.Columns.Add(column);
             int count = _runnerBase.GetControlCount();
-            // SortedList keys on tab index, so rows come out in tab order; two controls sharing a
-            // tab index make Add throw ArgumentException and the whole call fails.
-            SortedList<int, DataRow> sortList = new SortedList<int, DataRow>();
+            // SortedList keys on tab index, then control order, so rows come out in tab order and
+            // controls sharing a tab index keep their control order.
+            SortedList<(int, int), DataRow> sortList = new SortedList<(int, int), DataRow>();
 
             for (var i = 0; i < count; i++)
             {
@@ -59,7 +59,7 @@ namespace STAR.RunnerFramework
                 // The value is looked up by control name, so it depends on names being distinct.
                 newRow["controlValue"] = _runnerBase.GetText(controlInfo.Name);
                 newRow["controlCategory"] = controlInfo.Category.ToString();
-                sortList.Add(controlInfo.TabIndex, newRow);
+                sortList.Add((controlInfo.TabIndex, i), newRow);
             }
 
             foreach (var row in sortList.Values)
