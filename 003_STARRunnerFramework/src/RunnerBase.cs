@@ -128,8 +128,8 @@ namespace STAR.RunnerFramework
                 t_info.TabIndex = (int)t_control.TabIndex;
                 // The full type name is compared exactly, so subclasses of these controls fall
                 // into None.
-                string eventName = t_control.GetType().FullName.ToString();
-                switch (eventName)
+                string typeName = t_control.GetType().FullName.ToString();
+                switch (typeName)
                 {
                     case "System.Windows.Forms.Label":
                         t_info.Category = ControlInfo.ControlCategory.Label;
