@@ -181,7 +181,7 @@ namespace STAR.RunnerFramework
             }
             else if (t_info.Category == ControlInfo.ControlCategory.Label)
             {
-                WriteLog(String.Format("Label[{0}]値[{1}]セット", controlName, value.ToString()));
+                WriteLog(String.Format("Label[{0}]値[{1}]セット", controlName, value));
                 t_mainForm.Controls[index].Text = value.ToString();
             }
         }
@@ -260,8 +260,7 @@ namespace STAR.RunnerFramework
             if (!string.IsNullOrWhiteSpace(LogFilePath))
             {
                 // Each entry ends with CRLF. AppendAllText creates the file if it does not exist.
-                string str = string.Format("{0}\r\n", newLine);
-                File.AppendAllText(LogFilePath, str);
+                File.AppendAllText(LogFilePath, string.Format("{0}\r\n", newLine));
             }
         }
         /// <summary>
@@ -342,11 +341,10 @@ namespace STAR.RunnerFramework
 
                 t_mainForm.Controls[index].Focus();
                 TakeWait();
-                System.EventArgs e = new EventArgs();
                 // OnClick is called in the target process through Friendly, so the Click event
                 // fires without a real mouse click. The Focus call and the pauses beforehand only
                 // matter for watching the run.
-                t_mainForm.Controls[index].OnClick(e);
+                t_mainForm.Controls[index].OnClick(new EventArgs());
                 TakeWait();
             }
         }
