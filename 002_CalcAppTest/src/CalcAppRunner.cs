@@ -14,7 +14,6 @@ namespace CalcAppTest
             // only afterward.
             Invoke("計算");
 
-            // The amount is read only after "計算" is invoked.
             string kingaku = GetText("金額");
             WriteLog(String.Format("計算結果:金額=[{0}]", kingaku));
         }
